@@ -81,10 +81,13 @@ public class GameManager: Photon.PunBehaviour {
     public float p2Hp = 1.0f;
 
     /// <summary>
-    /// Fires on both pause and resume, so either one sends the player back to the menu.
+    /// Fires on both pause and resume (and once at start with false); only a pause sends the player
+    /// back to the menu.
     /// </summary>
     void OnApplicationPause(bool pauseStatus) {
-        forceQuit(false);
+        if (pauseStatus) {
+            forceQuit(false);
+        }
     }
 
     void Start() {
@@ -193,8 +196,8 @@ public class GameManager: Photon.PunBehaviour {
     }
 
     public void loadQuestion() {
-        // Named stops only end coroutines started by the same string name; the ones checkTurn
-        // starts from an IEnumerator instance are not stopped here.
+        // Named stops only end coroutines started by the same string name, as checkTurn and
+        // checkAnswer start them.
         StopCoroutine("handleEmpty");
         StopCoroutine("handleCorrect");
         StopCoroutine("handleIncorrect");
@@ -319,7 +322,7 @@ public class GameManager: Photon.PunBehaviour {
             if (isMe) {
                 handleMeCorrect();
 
-                StartCoroutine(handleCorrect());
+                StartCoroutine("handleCorrect");
 
                 gameStatus.GetComponent<Text>().text = "Вы нанесли 10 противнику";
             }
@@ -331,7 +334,7 @@ public class GameManager: Photon.PunBehaviour {
             if (isMe) {
                 handleMeWrong();
 
-                StartCoroutine(handleIncorrect());
+                StartCoroutine("handleIncorrect");
                 gameStatus.GetComponent<Text>().text = "Вы нанесли 10 урона себе";
             }
             else {
@@ -380,7 +383,7 @@ public class GameManager: Photon.PunBehaviour {
 
         yield return new WaitForSeconds(delay * 6);
 
-        checkNext();
+        StartCoroutine(checkNext());
     }
 
     public void checkNextWithDelay() {

@@ -1,0 +1,5 @@
+public class AnswerModel {
+    public string id;
+    public string text;
+    public int isCorrect;
+}
