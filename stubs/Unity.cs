@@ -122,7 +122,7 @@ namespace UnityEngine {
         }
 
         public T AddComponent<T>() where T : Component, new() {
-            var component = new T { gameObject = this, name = name };
+            var component = new T { gameObject = this };
             components.Add(component);
             if (component is MonoBehaviour b) {
                 Device.current.behaviours.Add(b);

@@ -26,17 +26,23 @@ public class GameTests {
         bobGame = bob.Run(UnityEngine.Object.FindObjectOfType<GameManager>);
     }
 
+    void Frame() {
+        Program.Step(new[] { alice, bob }, step);
+        Thread.Sleep(1);
+    }
+
     /// <summary>Runs frames until done holds, failing past the limit in seconds of game time.</summary>
     void Until(Func<bool> done, float seconds) {
         for (float t = 0; t < seconds && !done(); t += step) {
-            Program.Step(new[] { alice, bob }, step);
-            Thread.Sleep(1);
+            Frame();
         }
         Assert.True(done());
     }
 
     void Run(float seconds) {
-        Until(() => false || seconds <= 0 || (seconds -= step) <= 0, seconds + 1);
+        for (float t = 0; t < seconds; t += step) {
+            Frame();
+        }
     }
 
     void StartMatch() {
