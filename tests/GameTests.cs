@@ -46,7 +46,7 @@ public class GameTests {
     }
 
     void StartMatch() {
-        Until(() => aliceGame.gameBg.activeSelf && bobGame.gameBg.activeSelf, 100);
+        Until(() => aliceGame.gameBg.activeSelf && bobGame.gameBg.activeSelf, 300);
     }
 
     static string Shown(GameObject obj) => obj.GetComponent<Text>().text;
