@@ -221,7 +221,7 @@ public class PhotonView : UnityEngine.MonoBehaviour {
             p.device.Post(() => {
                 var view = Device.current.behaviours.OfType<PhotonView>().FirstOrDefault(v => v.viewID == id);
                 foreach (var b in Device.current.behaviours.Where(b => b.gameObject == view?.gameObject).ToArray()) {
-                    var method = b.GetType().GetMethod(methodName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    var method = Device.Method(b, methodName);
                     method?.Invoke(b, method.GetParameters().Length > parameters.Length ? parameters.Append(new PhotonMessageInfo { sender = sender }).ToArray() : parameters);
                 }
             });

@@ -53,7 +53,12 @@ namespace UnityEngine {
         }
 
         internal static void Send(object target, string message, params object[] args) {
-            target.GetType().GetMethod(message, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.Invoke(target, args);
+            Method(target, message)?.Invoke(target, args);
+        }
+
+        /// <summary>The target's method of that name, public or not, as Unity finds messages.</summary>
+        internal static MethodInfo Method(object target, string name) {
+            return target.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         public void Frame(float deltaTime) => Run(() => {
@@ -151,7 +156,7 @@ namespace UnityEngine {
         }
 
         public Coroutine StartCoroutine(string methodName) {
-            var method = GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            var method = Device.Method(this, methodName);
             return StartCoroutine((IEnumerator)method.Invoke(this, null), methodName);
         }
 
