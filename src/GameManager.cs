@@ -149,8 +149,13 @@ public class GameManager: Photon.PunBehaviour {
             questionsData = new Hashtable(){ {"questions",www.text } };
 
             // Matchmaking starts only after the questions arrive, because the master needs
-            // questionsData ready when it enters the room. A failed request never calls FindRoom.
+            // questionsData ready when it enters the room. A failed request is tried again.
             FindRoom(); 
+        }
+        else {
+            Debug.Log("Questions request failed: " + www.error);
+            yield return new WaitForSeconds(1.0f);
+            StartCoroutine(getQuestions());
         }
     }
 
@@ -567,11 +572,12 @@ public class GameManager: Photon.PunBehaviour {
 
             bool iHouldCreate = true;
 
-            // Every room with exactly one player gets a JoinRoom call, not just the first one.
+            // Only the first room with exactly one player gets a JoinRoom call.
             foreach (RoomInfo r in rooms) {
                 if (r.playerCount == 1) {
                     PhotonNetwork.JoinRoom(r.name);
                     iHouldCreate = false;
+                    break;
                 }
             }
 
