@@ -137,8 +137,6 @@ public class GameManager: Photon.PunBehaviour {
     }
 
     IEnumerator getQuestions() {
-        WWWForm form = new WWWForm();
-        byte[] rawData = form.data;
         string url = Constants.serverURL + "getQuestions";
         WWW www = new WWW(url);
         yield return www;

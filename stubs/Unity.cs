@@ -284,10 +284,6 @@ namespace UnityEngine {
         }
     }
 
-    public class WWWForm {
-        public byte[] data => new byte[0];
-    }
-
     /// <summary>A real HTTP GET; error is null on success, else a message.</summary>
     public class WWW : CustomYieldInstruction {
         static readonly HttpClient http = new HttpClient(new HttpClientHandler { UseProxy = false });
