@@ -167,16 +167,16 @@ public class GameManager: Photon.PunBehaviour {
         for (var i = 0; i < array.Count; i++) {
             JSONNode item = array[i];
             QuestionModel question = new QuestionModel();
-            question.id = (string)item["id"];
-            question.question = (string)item["text"];
+            question.id = item["id"];
+            question.question = item["text"];
             question.answers = new List<AnswerModel>();
 
             JSONArray answers = item["answers"].AsArray;
             for (var j = 0; j < answers.Count; j++) {
                 JSONNode answer = answers[j];
                 AnswerModel answerModel = new AnswerModel();
-                answerModel.id = (string)answer["id"];
-                answerModel.text = (string)answer["text"];
+                answerModel.id = answer["id"];
+                answerModel.text = answer["text"];
                 answerModel.isCorrect = answer["isCorrect"].AsInt;
 
                 question.answers.Add(answerModel);
