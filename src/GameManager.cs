@@ -568,18 +568,18 @@ public class GameManager: Photon.PunBehaviour {
 
             Debug.Log("rooms size: " + rooms.Length);
 
-            bool iHouldCreate = true;
+            bool shouldCreate = true;
 
             // Only the first room with exactly one player gets a JoinRoom call.
             foreach (RoomInfo r in rooms) {
                 if (r.playerCount == 1) {
                     PhotonNetwork.JoinRoom(r.name);
-                    iHouldCreate = false;
+                    shouldCreate = false;
                     break;
                 }
             }
 
-            if (iHouldCreate) {
+            if (shouldCreate) {
                 // Room name is the local username, so two players with the same name would collide
                 // on CreateRoom.
                 RoomOptions roomOptions = new RoomOptions() { MaxPlayers = 2, PlayerTtl = 5000, IsOpen = true, IsVisible = true };
